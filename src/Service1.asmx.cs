@@ -135,7 +135,7 @@ namespace AcreditacionWS {
                               sPlantilla = ifaceFap.m_sPathAcreditaciones_IUser + "\\plantilla_acreditacion.jpg";
                             }
 
-                            Image image = Image.FromFile(sPlantilla);
+                            Image image = Image.FromFile(sPlantilla.Replace('\\', '/'));
                             pdf.DrawImage(image, rect_1);
 
 
@@ -216,7 +216,7 @@ namespace AcreditacionWS {
                             if (bAsistentes) {
                                 textocertificado = textocertificado.Replace("<participat>", "participat");
 
-                                CInscripcion_Evento_Particular cInsc_Evento_Partc = m_Cevento.recoge_InscripcionParticular(-1, nIdPersona, "");
+                                CInscripcion_Evento_Particular cInsc_Evento_Partc = m_Cevento.recoge_InscripcionParticular(-1, m_CPersona.m_nPK_Persona, "");
                                 if (cInsc_Evento_Partc != null)
                                 {
                                     CInscripcion_Actividad_Evento cInsc_Act_Evento = m_Cevento.recoge_InscripcionActividadEvento(cInsc_Evento_Partc.m_nPK_Inscripcion_Evento_Particular, nFechaId);
@@ -505,7 +505,7 @@ namespace AcreditacionWS {
                           sPlantilla = ifaceFap.m_sPathAcreditaciones_IUser + "\\plantilla_acreditacion_asistencia.jpg";
                         }
 
-                        Image image = Image.FromFile(sPlantilla);
+                        Image image = Image.FromFile(sPlantilla.Replace('\\', '/'));
                         pdf.DrawImage(image, rect_1);
 
                         string path = "";
@@ -569,7 +569,7 @@ namespace AcreditacionWS {
                         {
                             textocertificado = textocertificado.Replace("<participat>", "participat");
 
-                            CInscripcion_Evento_Particular cInsc_Evento_Partc = m_Cevento.recoge_InscripcionParticular(-1, nIdPersona, "");
+                            CInscripcion_Evento_Particular cInsc_Evento_Partc = m_Cevento.recoge_InscripcionParticular(-1, m_CPersona.m_nPK_Persona, "");
                             if (cInsc_Evento_Partc != null)
                             {
                                 CInscripcion_Actividad_Evento cInsc_Act_Evento = m_Cevento.recoge_InscripcionActividadEvento(cInsc_Evento_Partc.m_nPK_Inscripcion_Evento_Particular, nFechaId);
