@@ -13,7 +13,7 @@ export PORT=$(free_port) FCGI_PORT=$(free_port)
 run=$(mktemp -d)
 DB="$run/test.db" ./start.sh tests/data.sql > "$run/service.log" 2>&1 &
 service=$!
-trap 'kill $service 2>/dev/null; wait $service; rm -rf "$run"' EXIT
+trap 'kill $service 2>/dev/null; wait $service || true; rm -rf "$run"' EXIT
 export SERVICE_URL="http://127.0.0.1:$PORT/Service1.asmx" WEB_ROOT="$PWD/src"
 for _ in $(seq 180); do
     curl -sf -o /dev/null "$SERVICE_URL?WSDL" && break
