@@ -9,6 +9,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 
 using System.Data.SqlClient;
+using System.Configuration;
 using System.Security.Cryptography;
 using FapCL;
 using System.Drawing.Printing;
@@ -42,8 +43,8 @@ namespace AcreditacionWS {
         /// <summary>
         /// DADES USUARI
         /// </summary>
-        public string m_sSoapUsrName = "SOAP_USER";
-        public string m_sSoapPassword = "SOAP_PASSWORD";
+        public string m_sSoapUsrName = ConfigurationManager.AppSettings["m_sSoapUsrName"];
+        public string m_sSoapPassword = ConfigurationManager.AppSettings["m_sSoapPassword"];
 
 
         public Service1() {
@@ -137,6 +138,7 @@ namespace AcreditacionWS {
 
                             Image image = Image.FromFile(sPlantilla.Replace('\\', '/'));
                             pdf.DrawImage(image, rect_1);
+                            image.Dispose();
 
 
 
@@ -166,9 +168,11 @@ namespace AcreditacionWS {
 
                             StreamReader sr = new StreamReader(path);
                             textocertificado = sr.ReadToEnd();
+                            sr.Close();
 
                             sr = new StreamReader(path_III);
                             string texto_III = sr.ReadToEnd();
+                            sr.Close();
 
                             bool bAsistentes = false;
                             if (sTipo == "Alumne")
@@ -507,6 +511,7 @@ namespace AcreditacionWS {
 
                         Image image = Image.FromFile(sPlantilla.Replace('\\', '/'));
                         pdf.DrawImage(image, rect_1);
+                        image.Dispose();
 
                         string path = "";
                         sPerEvento = ifaceFap.m_sPathAcreditaciones_IUser + "_Asistencia_FeAcEv_" + nFechaId + "\\texto_acreditacion_asistencia.rtf";
@@ -523,6 +528,7 @@ namespace AcreditacionWS {
                         string textocertificado = "";
                         StreamReader sr = new StreamReader(path);
                         textocertificado = sr.ReadToEnd();
+                        sr.Close();
 
                        
                         bool bAsistentes = false;
@@ -675,7 +681,7 @@ namespace AcreditacionWS {
                         textocertificado = textocertificado.Replace("hores lectives", "").Replace("hora lectiva", "");
 
                         CCurso_Syravan Ccurso = ifaceFap.recoge_CursoSyravan_PorId(m_Cevento.m_nFk_Curso_Syravan);
-                        if ((m_CCursoSyravan.m_sModalidad == "Online"))
+                        if ((m_CCursoSyravan.m_sModalidad == "Online") && Ccurso != null)
                         {
                             textocertificado = textocertificado.Replace("<hores>", (Ccurso.m_fHoras_CursoSyravan+Ccurso.m_fHoras_tutorizadas) + " hores lectives");
                         }
@@ -905,20 +911,21 @@ namespace AcreditacionWS {
                                                                     CEstado_Acreditacion cEstadoAcred = new CEstado_Acreditacion();
                                                                     cEstadoAcred = cAcred.recoge_UltimoEstado();
 
-                                                                    if (cEstadoAcred.m_sEstado.Trim() == "ACREDITADO")
+                                                                    if (cEstadoAcred != null && cEstadoAcred.m_sEstado.Trim() == "ACREDITADO")
                                                                     {
                                                                         WS_Formacion wsFormacion = new WS_Formacion();
 
                                                                         if (cCurso_Syravan != null)
                                                                         {
                                                                             wsFormacion.nombreCurso = cCurso_Syravan.m_sNombre_CursoSyravan.Trim();
+                                                                            wsFormacion.horasPresenciales = cCurso_Syravan.m_fHoras_CursoSyravan;
+                                                                            wsFormacion.horasTutorizadas = cCurso_Syravan.m_fHoras_tutorizadas;
+                                                                            wsFormacion.modalidad = cCurso_Syravan.m_sModalidad.Trim();
                                                                         }
                                                                         else
                                                                         {
                                                                             wsFormacion.nombreCurso = cEvento.m_sNombre.Trim();
                                                                         }
-                                                                        wsFormacion.horasPresenciales = cCurso_Syravan.m_fHoras_CursoSyravan;
-                                                                        wsFormacion.horasTutorizadas = cCurso_Syravan.m_fHoras_tutorizadas;
                                                                         wsFormacion.creditosDistancia = cAcred.m_fCreditos;
                                                                         wsFormacion.creditosPresenciales = cAcred.m_fCreditos;
 
@@ -930,7 +937,6 @@ namespace AcreditacionWS {
                                                                         wsFormacion.apellido2 = m_CPersona.m_sApellido_2.Trim();
                                                                         wsFormacion.fechaInicio = cEvento.m_dtFecha_Inicio;
                                                                         wsFormacion.fechaFin = cEvento.m_dtFecha_Fin;
-                                                                        wsFormacion.modalidad = cCurso_Syravan.m_sModalidad.Trim();                                                                        
                                                                         wsFormacion.refAcreditacio = cEstadoAcred.m_sReferencia;
 
                                                                         arrRes.Add(wsFormacion);
@@ -997,7 +1003,7 @@ namespace AcreditacionWS {
 
                             if (m_CFechaAct_Evento != null)
                             {
-                                m_CActividad = m_Cevento.recoge_Actividad(m_CFechaAct_Evento.m_nFK_Actividad_Evento);
+                                m_CActividad = new CEvento().recoge_Actividad(m_CFechaAct_Evento.m_nFK_Actividad_Evento);
                             }
                             if (m_CActividad != null)
                             {
@@ -1005,7 +1011,7 @@ namespace AcreditacionWS {
                                 m_Cevento = ifaceFap.recoge_Evento_PorId(m_CActividad.m_nFK_Evento);
                             }
 
-                                if (m_Cevento != null && m_CCursoSyravan != null && m_Cevento.m_dtFecha_Fin < DateTime.Now && m_Cevento.m_bFinalizado && cDocAcEv.m_fHoras > 0)
+                                if (m_Cevento != null && m_CActividad != null && m_CCursoSyravan != null && m_Cevento.m_dtFecha_Fin < DateTime.Now && m_Cevento.m_bFinalizado && cDocAcEv.m_fHoras > 0)
                                 {
                                     CAcreditacion cAcredEvCDoc = ifaceFap.recoge_AcreditacionPorIdCurso(m_CActividad.m_nFK_Curso_Syravan);
                                     if (cAcredEvCDoc != null)
@@ -1013,7 +1019,7 @@ namespace AcreditacionWS {
                                         CEstado_Acreditacion cEstadoAcred = new CEstado_Acreditacion();
                                         cEstadoAcred = cAcredEvCDoc.recoge_UltimoEstado();
 
-                                        if (cEstadoAcred.m_sEstado.Trim() == "ACREDITADO")
+                                        if (cEstadoAcred != null && cEstadoAcred.m_sEstado.Trim() == "ACREDITADO")
                                         {
                                             WS_Formacion wsFormacion = new WS_Formacion();
 
@@ -1072,11 +1078,11 @@ namespace AcreditacionWS {
         [WebMethod]
         [XmlInclude(typeof(WS_Formacion))]
         [XmlInclude(typeof(ArrayList))]
-        public CEvento recoge_Evento_PorId(int nEventoId)
+        public CEvento recoge_Evento_PorId(int nEventoId, string user, string pw)
         {
             try
             {
-                if (!ifaceFap.Connect())
+                if (user != m_sSoapUsrName || pw != m_sSoapPassword || !ifaceFap.Connect())
                 {
                     return null;
                 }

@@ -67,6 +67,7 @@ public class ServiceTests {
             + "realitzada a Sala Gran el 7 de novembre de 2025 (Matí), amb una durada de 10 hores lectives", text);
         Assert.Matches(@"Barcelona, a \d+ d", text);
         Assert.DoesNotContain("<", text);
+        Assert.Equal("", Certificate("get_CertificadoAsistencia", 3, 3, 1, 0, "Alumne"));     // online, but the event has no course record
     }
 
     [Fact]
@@ -88,7 +89,8 @@ public class ServiceTests {
     public void Formacion_lists_the_accredited_sessions_attended() {
         List<XElement> list = List("get_Formacion", "12345678A");
         Assert.Equal(new[] { "1 1 Gestió de projectes Presencial 10 0 4 REF-2025-001 Anna Puig Soler 12345678A 2025-11-07T09:00:00",
-                             "2 2 Fiscalitat digital Online 20 5 3 REF-2025-002 Anna Puig Soler 12345678A 2025-04-03T10:00:00" },
+                             "2 2 Fiscalitat digital Online 20 5 3 REF-2025-002 Anna Puig Soler 12345678A 2025-04-03T10:00:00",
+                             "4 4 Taller de lideratge Presencial 0 0 2 REF-2025-003 Anna Puig Soler 12345678A 2025-06-02T09:00:00" },
             list.Select(Summary));
     }
 
@@ -103,7 +105,7 @@ public class ServiceTests {
 
     [Fact]
     public void Evento_is_read_from_its_row() {
-        XElement evento = Call("recoge_Evento_PorId", "<nEventoId>1</nEventoId>");
+        XElement evento = Call("recoge_Evento_PorId", "<nEventoId>1</nEventoId>" + Login);
         Assert.Equal("Jornada de gestió 2025-11-07T09:00:00 2025-11-07T19:00:00 1 1 true", string.Join(" ",
             new[] { "m_sNombre", "m_dtFecha_Inicio", "m_dtFecha_Fin", "m_nFK_Recinto", "m_nFk_Curso_Syravan", "m_bFinalizado" }.Select(name => (string)evento.Element(Ns + name))));
     }
@@ -115,6 +117,7 @@ public class ServiceTests {
         Assert.Equal(refused, Certificate("get_CertificadoAsistencia", 1, 1, 1, 1, "Alumne", login: "<user>x</user><pw>SOAP_PASSWORD</pw>"));
         Assert.Null(List("get_Formacion", "12345678A", "<user>SOAP_USER</user><pw>x</pw>"));
         Assert.Null(List("get_Docencia", "87654321B", "<user>x</user><pw>SOAP_PASSWORD</pw>"));
+        Assert.Null(Call("recoge_Evento_PorId", "<nEventoId>1</nEventoId><user>SOAP_USER</user><pw>x</pw>"));
     }
 
     [Fact]
@@ -122,6 +125,6 @@ public class ServiceTests {
         Assert.Null(List("get_Formacion", ""));
         Assert.Null(List("get_Docencia", ""));
         Assert.Equal("", Certificate("get_Acreditacion", 99, 1, 1, 1, "Alumne"));
-        Assert.Null(Call("recoge_Evento_PorId", "<nEventoId>99</nEventoId>"));
+        Assert.Null(Call("recoge_Evento_PorId", "<nEventoId>99</nEventoId>" + Login));
     }
 }
