@@ -51,7 +51,7 @@ namespace AcreditacionWS {
             m_cCabeceraSoap = new CCabeceraSoap();
         }
 
-        #region WebMethdos
+        #region WebMethods
 
         [WebMethod]
         public String get_Acreditacion(int nIdEvento, int nIdActividad, int nIdPersona, int nFechaId, string sTipo, string nif, string user, string pw)
@@ -101,9 +101,9 @@ namespace AcreditacionWS {
 
 
                         //Differents marges, punts referencia i tamany del text.
-                        Rectangle rect_1 = new Rectangle(0, 0, 842, 595); //Imatge de fons
+                        Rectangle rect_fondo = new Rectangle(0, 0, 842, 595); //Imatge de fons
 
-                        Rectangle rect_2 = new Rectangle(40, 100, 750, 595); //Pos 1
+                        Rectangle rect_texto = new Rectangle(40, 100, 750, 595); //Pos 1
                         Rectangle rect_firma = new Rectangle(40, 440, 220, 200); //Pos 3
                         Rectangle rect_credits = new Rectangle(620, 360, 220, 200); //Pos 2
 
@@ -115,9 +115,9 @@ namespace AcreditacionWS {
                         if (cEstado_Acreditacion!=null) {
 
                             //Busquem plantilles per aquest acte----------------------------------------------------
-                            string sPlantilla = "",sPlantillaSyravan="",sPlantillaPortada="",sPerEvento="",sTemp="";
+                            string sPlantilla = "",sPlantillaEvento="",sPlantillaPortada="",sPerEvento="",sTemp="";
                             CEvento cEvento = ifaceFap.recoge_Evento_PorId(nIdEvento);
-                            sPlantillaSyravan = ifaceFap.m_sPathAcreditaciones_IUser + "EVENTO" + "" + nIdEvento + "\\plantilla_acreditacion.jpg";
+                            sPlantillaEvento = ifaceFap.m_sPathAcreditaciones_IUser + "EVENTO" + "" + nIdEvento + "\\plantilla_acreditacion.jpg";
 
                             if (cEvento != null) {
                               sPlantillaPortada = ifaceFap.m_sPathAcreditaciones_IUser + "PROYECTO" + cEvento.m_nFk_Proyecto + "\\plantilla_acreditacion.jpg";
@@ -127,9 +127,9 @@ namespace AcreditacionWS {
                             {      // Miro si hi ha plantilla pel projecte
                               sPlantilla = sPlantillaPortada;
                             }
-                            else if (File.Exists(sPlantillaSyravan))
+                            else if (File.Exists(sPlantillaEvento))
                             {// Miro si hi ha plantilla per l'event
-                              sPlantilla = sPlantillaSyravan;
+                              sPlantilla = sPlantillaEvento;
                             }
                             else
                             {
@@ -137,7 +137,7 @@ namespace AcreditacionWS {
                             }
 
                             Image image = Image.FromFile(sPlantilla.Replace('\\', '/'));
-                            pdf.DrawImage(image, rect_1);
+                            pdf.DrawImage(image, rect_fondo);
                             image.Dispose();
 
 
@@ -162,7 +162,7 @@ namespace AcreditacionWS {
                             }
 
                             //Busco els talls dimportancia per text
-                            string path_III = ifaceFap.m_sPathAcreditaciones_IUser + "texto_creditos_acreditacion.rtf";
+                            string path_creditos = ifaceFap.m_sPathAcreditaciones_IUser + "texto_creditos_acreditacion.rtf";
 
                             string textocertificado = "";
 
@@ -170,8 +170,8 @@ namespace AcreditacionWS {
                             textocertificado = sr.ReadToEnd();
                             sr.Close();
 
-                            sr = new StreamReader(path_III);
-                            string texto_III = sr.ReadToEnd();
+                            sr = new StreamReader(path_creditos);
+                            string texto_creditos = sr.ReadToEnd();
                             sr.Close();
 
                             bool bAsistentes = false;
@@ -390,14 +390,14 @@ namespace AcreditacionWS {
 
                             //--------------------------------Encaso de ser ponent posem els crèdits corresponents als ponents---
                             if (bAsistentes) {
-                                texto_III = texto_III.Replace("<creditos>", m_CAcreditacion.m_fCreditos + " crèdits");
+                                texto_creditos = texto_creditos.Replace("<creditos>", m_CAcreditacion.m_fCreditos + " crèdits");
                             } else {
                                 CCurso_Syravan cCurso_Syravan = ifaceFap.recoge_CursoSyravan_PorId(m_CActividad.m_nFK_Curso_Syravan);
                                 float fRatioHoraPonencia = 0;
                                 fRatioHoraPonencia = m_CAcreditacion.m_fCreditos / cCurso_Syravan.m_fHoras_CursoSyravan ;
                                 float fCreditosTotalPonente = fRatioHoraPonencia * m_CDocente_FechaAct_Evento.m_fHoras;
                                 fCreditosTotalPonente=(float)Math.Round(fCreditosTotalPonente * 50 / 100 + fCreditosTotalPonente,1);
-                                texto_III = texto_III.Replace("<creditos>", fCreditosTotalPonente + " crèdits");
+                                texto_creditos = texto_creditos.Replace("<creditos>", fCreditosTotalPonente + " crèdits");
                             }
 
 
@@ -407,15 +407,15 @@ namespace AcreditacionWS {
                         
 
                             //Dibuixem les dades al pdf
-                            pdf.DrawStringRtf(textocertificado, body, Brushes.Black, rect_2);
-                            pdf.DrawStringRtf(texto_III, body, Brushes.Black, rect_credits);
+                            pdf.DrawStringRtf(textocertificado, body, Brushes.Black, rect_texto);
+                            pdf.DrawStringRtf(texto_creditos, body, Brushes.Black, rect_credits);
                             pdf.DrawStringRtf(lugar_y_data_certificado, body, Brushes.Black, rect_firma);
-                            string Temp = System.Web.HttpContext.Current.Request.PhysicalApplicationPath;
+                            string sPathAplicacion = System.Web.HttpContext.Current.Request.PhysicalApplicationPath;
                             String sFileName = "acreditacio_" + m_CActividad.m_nPK_Actividad_Evento.ToString() + "_" + DateTime.Now.Minute.ToString() + "_" + DateTime.Now.Second.ToString() + "_" + generaTokenAleatorio() + ".pdf";       //Nom fitxer PDF per passar a EnviarMail
                         
 
                             //Guardem el pdf al directori de l'aplicació
-                            pdf.Save(Temp + sFileName);
+                            pdf.Save(sPathAplicacion + sFileName);
 
                             //Passem el nom en una variable per enviar per mail 
                             sUrl = "http://acreditacions.example/" + sFileName;
@@ -491,8 +491,8 @@ namespace AcreditacionWS {
                         Font body = new Font("Trebuchet MS", 10, FontStyle.Regular);
 
                         //Differents marges, punts referencia i tamany del text.
-                        Rectangle rect_1 = new Rectangle(0, 0, 595, 842); //Imatge de fons
-                        Rectangle rect_2 = new Rectangle(40, 100, 480, 750); //Pos 1
+                        Rectangle rect_fondo = new Rectangle(0, 0, 595, 842); //Imatge de fons
+                        Rectangle rect_texto = new Rectangle(40, 100, 480, 750); //Pos 1
                         Rectangle rect_firma = new Rectangle(120, 670, 220, 200); //Pos 3
                         pdf.PaperKind = PaperKind.A4;
 
@@ -510,7 +510,7 @@ namespace AcreditacionWS {
                         }
 
                         Image image = Image.FromFile(sPlantilla.Replace('\\', '/'));
-                        pdf.DrawImage(image, rect_1);
+                        pdf.DrawImage(image, rect_fondo);
                         image.Dispose();
 
                         string path = "";
@@ -769,15 +769,15 @@ namespace AcreditacionWS {
                         textocertificado = textocertificado.Replace("<organizadopor>", Entidades_organizadoras);
                         string lugar_y_data_certificado = "Barcelona, a " + DateTime.Now.Day + " " + ifaceFap.traduce_Mes(DateTime.Now.Month, true) + " de " + DateTime.Now.Year;
                         textocertificado = textocertificado.Replace("<lugaryfecha>", lugar_y_data_certificado);
-                        pdf.DrawStringRtf(textocertificado, body, Brushes.Black, rect_2);
+                        pdf.DrawStringRtf(textocertificado, body, Brushes.Black, rect_texto);
 
 
                         //Guardem el pdf al directori de l'aplicació i sabem el nom 
-                        string Temp = System.Web.HttpContext.Current.Request.PhysicalApplicationPath;
+                        string sPathAplicacion = System.Web.HttpContext.Current.Request.PhysicalApplicationPath;
                         String sFileName = "acreditacio_" + m_CActividad.m_nPK_Actividad_Evento.ToString() + "_" + DateTime.Now.Minute.ToString() + "_" + DateTime.Now.Second.ToString() + "_" + generaTokenAleatorio() + ".pdf";       //Nom fitxer PDF per passar a EnviarMail
                     
                         //Passem el nom en una variable per enviar per mail 
-                        pdf.Save(Temp + sFileName);
+                        pdf.Save(sPathAplicacion + sFileName);
                         sUrl = "http://acreditacions.example/" + sFileName;
 
                     }
