@@ -292,14 +292,14 @@ namespace AcreditacionWS {
                                     fecha = "del " + traduceFecha(m_CFechaAct_Evento.m_dtInicio) + " al " + traduceFecha(m_CFechaAct_Evento.m_dtFin);
                                 }
                                 //------------------------------Posem al dia si es un acte de matí o tarda-------------------------
-                                if (((Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour) >= 15 || Convert.ToInt32(m_CFechaAct_Evento.m_dtFin.Hour) <= 15) && (Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour) >= 9 || Convert.ToInt32(m_CFechaAct_Evento.m_dtFin.Hour)>9)))
+                                if (((m_CFechaAct_Evento.m_dtInicio.Hour >= 15 || m_CFechaAct_Evento.m_dtFin.Hour <= 15) && (m_CFechaAct_Evento.m_dtInicio.Hour >= 9 || m_CFechaAct_Evento.m_dtFin.Hour>9)))
                                 {
-                                    if (Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour.ToString()) < 15 && Convert.ToInt32(m_CFechaAct_Evento.m_dtFin.Hour.ToString()) <= 15)
+                                    if (m_CFechaAct_Evento.m_dtInicio.Hour < 15 && m_CFechaAct_Evento.m_dtFin.Hour <= 15)
                                     {
                                         fecha += " (Matí)";
                                     }
 
-                                    if (Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour.ToString()) >= 15)
+                                    if (m_CFechaAct_Evento.m_dtInicio.Hour >= 15)
                                     {
                                         fecha += " (Tarda)";
                                     }
@@ -659,14 +659,14 @@ namespace AcreditacionWS {
                                 fecha = "del " + traduceFecha(m_CFechaAct_Evento.m_dtInicio) + " al " + traduceFecha(m_CFechaAct_Evento.m_dtFin);
                             }
                             //------------------------------Posem al dia si es un acte de matí o tarda-------------------------
-                            if (((Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour) >= 15 || Convert.ToInt32(m_CFechaAct_Evento.m_dtFin.Hour) <= 15) && (Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour) >= 9 || Convert.ToInt32(m_CFechaAct_Evento.m_dtFin.Hour) > 9)))
+                            if (((m_CFechaAct_Evento.m_dtInicio.Hour >= 15 || m_CFechaAct_Evento.m_dtFin.Hour <= 15) && (m_CFechaAct_Evento.m_dtInicio.Hour >= 9 || m_CFechaAct_Evento.m_dtFin.Hour > 9)))
                             {
-                                if (Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour.ToString()) < 15 && Convert.ToInt32(m_CFechaAct_Evento.m_dtFin.Hour.ToString()) <= 15)
+                                if (m_CFechaAct_Evento.m_dtInicio.Hour < 15 && m_CFechaAct_Evento.m_dtFin.Hour <= 15)
                                 {
                                     fecha += " (Matí)";
                                 }
 
-                                if (Convert.ToInt32(m_CFechaAct_Evento.m_dtInicio.Hour.ToString()) >= 15)
+                                if (m_CFechaAct_Evento.m_dtInicio.Hour >= 15)
                                 {
                                     fecha += " (Tarda)";
                                 }
