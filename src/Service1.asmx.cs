@@ -35,7 +35,6 @@ namespace AcreditacionWS {
 
         public CCabeceraSoap m_cCabeceraSoap;
 
-        private SizeF sizeF = new SizeF();
         public C1PdfDocument pdf = new C1PdfDocument(PaperKind.A4Rotated);
         private CInterface ifaceFap = new CInterface();
         private CCurso_Syravan m_CCursoSyravan = new CCurso_Syravan();
@@ -86,19 +85,7 @@ namespace AcreditacionWS {
                         ///Encabezado del documento con metadatos
                         pdf.DocumentInfo.Title = "Certificat Acreditació Activitats SyraVan";
 
-                        Font title = new Font("Trebuchet MS", 11, FontStyle.Regular);
                         Font body = new Font("Trebuchet MS", 10, FontStyle.Regular);
-
-                        //Alineacion texto
-                        StringFormat format = new StringFormat();
-                        format.Alignment = StringAlignment.Near;
-
-                        StringFormat rightFormat = new StringFormat();
-                        rightFormat.Alignment = StringAlignment.Far;
-
-                        StringFormat formatCenter = new StringFormat();
-                        formatCenter.Alignment = StringAlignment.Center;
-
 
                         //Differents marges, punts referencia i tamany del text.
                         Rectangle rect_fondo = new Rectangle(0, 0, 842, 595); //Imatge de fons
@@ -109,13 +96,12 @@ namespace AcreditacionWS {
 
 
                         // Recogem el estado de la acreditacion para saber si se acreditado o no
-                        CEstado_Acreditacion cEstado_Acreditacion = new CEstado_Acreditacion();
-                        cEstado_Acreditacion = m_CAcreditacion.recoge_UltimoEstado();
+                        CEstado_Acreditacion cEstado_Acreditacion = m_CAcreditacion.recoge_UltimoEstado();
 
                         if (cEstado_Acreditacion!=null) {
 
                             //Busquem plantilles per aquest acte----------------------------------------------------
-                            string sPlantilla = "",sPlantillaEvento="",sPlantillaPortada="",sPerEvento="",sTemp="";
+                            string sPlantilla = "",sPlantillaEvento="",sPlantillaPortada="",sPerEvento="";
                             CEvento cEvento = ifaceFap.recoge_Evento_PorId(nIdEvento);
                             sPlantillaEvento = ifaceFap.m_sPathAcreditaciones_IUser + "EVENTO" + "" + nIdEvento + "\\plantilla_acreditacion.jpg";
 
@@ -164,10 +150,8 @@ namespace AcreditacionWS {
                             //Busco els talls dimportancia per text
                             string path_creditos = ifaceFap.m_sPathAcreditaciones_IUser + "texto_creditos_acreditacion.rtf";
 
-                            string textocertificado = "";
-
                             StreamReader sr = new StreamReader(path);
-                            textocertificado = sr.ReadToEnd();
+                            string textocertificado = sr.ReadToEnd();
                             sr.Close();
 
                             sr = new StreamReader(path_creditos);
@@ -393,8 +377,7 @@ namespace AcreditacionWS {
                                 texto_creditos = texto_creditos.Replace("<creditos>", m_CAcreditacion.m_fCreditos + " crèdits");
                             } else {
                                 CCurso_Syravan cCurso_Syravan = ifaceFap.recoge_CursoSyravan_PorId(m_CActividad.m_nFK_Curso_Syravan);
-                                float fRatioHoraPonencia = 0;
-                                fRatioHoraPonencia = m_CAcreditacion.m_fCreditos / cCurso_Syravan.m_fHoras_CursoSyravan ;
+                                float fRatioHoraPonencia = m_CAcreditacion.m_fCreditos / cCurso_Syravan.m_fHoras_CursoSyravan ;
                                 float fCreditosTotalPonente = fRatioHoraPonencia * m_CDocente_FechaAct_Evento.m_fHoras;
                                 fCreditosTotalPonente=(float)Math.Round(fCreditosTotalPonente * 50 / 100 + fCreditosTotalPonente,1);
                                 texto_creditos = texto_creditos.Replace("<creditos>", fCreditosTotalPonente + " crèdits");
@@ -487,7 +470,6 @@ namespace AcreditacionWS {
                         ///Encabezado del documento con metadatos
                         pdf.DocumentInfo.Title = "Certificat Assistència Activitats SyraVan";
 
-                        Font title = new Font("Trebuchet MS", 11, FontStyle.Regular);
                         Font body = new Font("Trebuchet MS", 10, FontStyle.Regular);
 
                         //Differents marges, punts referencia i tamany del text.
@@ -497,7 +479,7 @@ namespace AcreditacionWS {
                         pdf.PaperKind = PaperKind.A4;
 
                         //Busquem plantilles per aquest acte----------------------------------------------------
-                         string sPlantilla="",sPerEvento="",sTemp="";
+                         string sPlantilla="",sPerEvento="";
                         CEvento cEvento = ifaceFap.recoge_Evento_PorId(nIdEvento);
                         sPerEvento = ifaceFap.m_sPathAcreditaciones_IUser + "_Asistencia_FeAcEv_" + nFechaId + "\\plantilla_acreditacion_asistencia.jpg";
                         if (File.Exists(sPerEvento))
@@ -525,9 +507,8 @@ namespace AcreditacionWS {
                         }
                         
 
-                        string textocertificado = "";
                         StreamReader sr = new StreamReader(path);
-                        textocertificado = sr.ReadToEnd();
+                        string textocertificado = sr.ReadToEnd();
                         sr.Close();
 
                        
@@ -892,8 +873,7 @@ namespace AcreditacionWS {
                                             {
                                                 foreach (int nFechaActEviInsId in arrFecAct_InsAct)
                                                 {
-                                                    CFecha_Actividad_Evento cFecAc_Ev = new CFecha_Actividad_Evento();
-                                                    cFecAc_Ev = cActEvento.recoge_Fecha(nFechaActEviInsId);
+                                                    CFecha_Actividad_Evento cFecAc_Ev = cActEvento.recoge_Fecha(nFechaActEviInsId);
                             
 
                                                     if (cFecAc_Ev != null)
@@ -902,14 +882,12 @@ namespace AcreditacionWS {
 
                                                         if (cInsc_Act_Ev != null && cInsc_Act_Ev.m_Asistido && cFecAc_Ev.m_nFK_Actividad_Evento == cActEvento.m_nPK_Actividad_Evento && cInsc_Act_Ev != null && cFecAc_Ev != null)
                                                         {
-                                                            CCurso_Syravan cCurso_Syravan = new CCurso_Syravan();
-                                                            cCurso_Syravan = ifaceFap.recoge_CursoSyravan_PorId(cActEvento.m_nFK_Curso_Syravan);
+                                                            CCurso_Syravan cCurso_Syravan = ifaceFap.recoge_CursoSyravan_PorId(cActEvento.m_nFK_Curso_Syravan);
                                                             CAcreditacion cAcred = ifaceFap.recoge_AcreditacionPorIdCurso(cActEvento.m_nFK_Curso_Syravan);
 
                                                                 if (cAcred != null)
                                                                 {
-                                                                    CEstado_Acreditacion cEstadoAcred = new CEstado_Acreditacion();
-                                                                    cEstadoAcred = cAcred.recoge_UltimoEstado();
+                                                                    CEstado_Acreditacion cEstadoAcred = cAcred.recoge_UltimoEstado();
 
                                                                     if (cEstadoAcred != null && cEstadoAcred.m_sEstado.Trim() == "ACREDITADO")
                                                                     {
@@ -1016,8 +994,7 @@ namespace AcreditacionWS {
                                     CAcreditacion cAcredEvCDoc = ifaceFap.recoge_AcreditacionPorIdCurso(m_CActividad.m_nFK_Curso_Syravan);
                                     if (cAcredEvCDoc != null)
                                     {
-                                        CEstado_Acreditacion cEstadoAcred = new CEstado_Acreditacion();
-                                        cEstadoAcred = cAcredEvCDoc.recoge_UltimoEstado();
+                                        CEstado_Acreditacion cEstadoAcred = cAcredEvCDoc.recoge_UltimoEstado();
 
                                         if (cEstadoAcred != null && cEstadoAcred.m_sEstado.Trim() == "ACREDITADO")
                                         {
